@@ -14,6 +14,8 @@ namespace Dalrazo.Linq2 {
                     int? x = selector(e.Current);
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -28,6 +30,8 @@ namespace Dalrazo.Linq2 {
                     long? x = e.Current;
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -42,6 +46,8 @@ namespace Dalrazo.Linq2 {
                     long? x = selector(e.Current);
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -56,6 +62,8 @@ namespace Dalrazo.Linq2 {
                     double? x = e.Current;
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -70,6 +78,8 @@ namespace Dalrazo.Linq2 {
                     double? x = selector(e.Current);
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -84,6 +94,8 @@ namespace Dalrazo.Linq2 {
                     decimal? x = e.Current;
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -98,6 +110,8 @@ namespace Dalrazo.Linq2 {
                     decimal? x = selector(e.Current);
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -112,6 +126,8 @@ namespace Dalrazo.Linq2 {
                     float? x = e.Current;
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -126,6 +142,8 @@ namespace Dalrazo.Linq2 {
                     float? x = selector(e.Current);
                     if (min.HasValue && x.HasValue)
                         min = Math.Min(min.Value, x.Value);
+                    else if (!min.HasValue)
+                        min = x;
                 }
                 return min;
             }
@@ -137,6 +155,7 @@ namespace Dalrazo.Linq2 {
             using (IEnumerator<TSource> e = source.GetEnumerator()) {
                 if (!e.MoveNext()) throw new InvalidOperationException();
                 TSource value = e.Current;
+                while (value == null && e.MoveNext()) value = e.Current;
                 if (value is IComparable<TSource>) {
                     IComparable<TSource> comparable = value as IComparable<TSource>;
                     while (e.MoveNext()) {
@@ -164,6 +183,7 @@ namespace Dalrazo.Linq2 {
             using (IEnumerator<TSource> e = source.GetEnumerator()) {
                 if (!e.MoveNext()) throw new InvalidOperationException();
                 TResult value = selector(e.Current);
+                while (value == null && e.MoveNext()) value = selector(e.Current);
                 if (value is IComparable<TResult>) {
                     IComparable<TResult> comparable = value as IComparable<TResult>;
                     while (e.MoveNext()) {
@@ -315,6 +335,8 @@ namespace Dalrazo.Linq2 {
                     int? x = e.Current;
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -329,6 +351,8 @@ namespace Dalrazo.Linq2 {
                     int? x = selector(e.Current);
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -343,6 +367,8 @@ namespace Dalrazo.Linq2 {
                     long? x = e.Current;
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -357,6 +383,8 @@ namespace Dalrazo.Linq2 {
                     long? x = selector(e.Current);
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -371,6 +399,8 @@ namespace Dalrazo.Linq2 {
                     double? x = e.Current;
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -385,6 +415,8 @@ namespace Dalrazo.Linq2 {
                     double? x = selector(e.Current);
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -399,6 +431,8 @@ namespace Dalrazo.Linq2 {
                     decimal? x = e.Current;
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -413,6 +447,8 @@ namespace Dalrazo.Linq2 {
                     decimal? x = selector(e.Current);
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -427,6 +463,8 @@ namespace Dalrazo.Linq2 {
                     float? x = e.Current;
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }
@@ -441,6 +479,8 @@ namespace Dalrazo.Linq2 {
                     float? x = selector(e.Current);
                     if (max.HasValue && x.HasValue)
                         max = Math.Max(max.Value, x.Value);
+                    else if (!max.HasValue)
+                        max = x;
                 }
                 return max;
             }

@@ -80,5 +80,13 @@ namespace Dalrazo.Linq2.Tests {
             Assert.Same(big, new[] { new Legacy { N = 2 }, big, new Legacy { N = 5 } }.Max());
             Assert.Null(new[] { new Plain(), new Plain() }.Max());
         }
+
+        [Fact]
+        public void NullFirstItemIsSkipped() {
+            Assert.Equal(2L, new long?[] { null, 5, 2 }.Min());
+            Assert.Equal(3m, new decimal?[] { null, 1m, 3m }.Max());
+            Assert.Equal("b", new[] { null, "b", "a" }.Max());
+            Assert.Null(new int?[] { null, null }.Max());
+        }
     }
 }
