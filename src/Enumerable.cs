@@ -721,7 +721,7 @@ namespace Dalrazo.Linq2 {
 
         public static float? Average<TSource>(this IEnumerable<TSource> source, Func<TSource, float?> selector) {
             if (source == null || selector == null) throw new ArgumentNullException();
-            float sum = 0;
+            double sum = 0;
             long count = 0;
             foreach (TSource x in source) {
                 float? value = selector(x);
@@ -730,7 +730,7 @@ namespace Dalrazo.Linq2 {
                 }
             }
             if (count == 0) return null;
-            return sum / count;
+            return (float)sum / count;
         }
     }
 }

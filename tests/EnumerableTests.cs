@@ -48,6 +48,7 @@ namespace Dalrazo.Linq2.Tests {
         public void AverageOfNullableNumbersSkipsNulls() {
             Assert.Equal(2.0, new int?[] { 1, null, 3 }.Average());
             Assert.Equal(4.0, new[] { "4", "x" }.Average(s => s == "x" ? (double?)null : 4.0));
+            Assert.Equal(5592406f, new float?[] { 16777216f, 1f, 1f }.Average(x => x));
         }
 
         // Rules and error paths
