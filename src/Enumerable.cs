@@ -513,8 +513,7 @@ namespace Dalrazo.Linq2 {
             if (source == null) throw new ArgumentNullException();
             long sum = 0;
             long count = 0;
-            foreach (long l in source) {
-                long x = l;
+            foreach (long x in source) {
                 checked { sum += x; count++; }
             }
             if (count == 0) throw new InvalidOperationException();
